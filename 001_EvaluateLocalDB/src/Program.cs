@@ -50,8 +50,8 @@ namespace EvaluateLocalDB
         {
             Console.WriteLine("installing localdb");
 
-            //download it
-            const string url = "https://download.microsoft.com/download/3/8/d/38de7036-2433-4207-8eae-06e247e17b25/SqlLocalDB.msi";
+            //download it (LOCALDB_INSTALLER_URL points it elsewhere)
+            var url = Environment.GetEnvironmentVariable("LOCALDB_INSTALLER_URL") ?? "https://download.microsoft.com/download/3/8/d/38de7036-2433-4207-8eae-06e247e17b25/SqlLocalDB.msi";
             var downloadFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(downloadFolder);
             var filename = Path.Combine(downloadFolder, "SqlLocalDB.msi");
