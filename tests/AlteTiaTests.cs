@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using Xunit;
 
 namespace Tests
@@ -121,6 +124,73 @@ namespace Tests
                     Assert.True(client.RemoveNetworkCamera(name));
                     Assert.DoesNotContain(name, client.GetCameras());
                 }
+            }
+        }
+
+        [Fact]
+        public void RecordedShotsArePlayedBackInOrder()
+        {
+            var zip = Path.Combine(data, "session.zip");
+            var recorded = new List<byte[]>();
+            using (var service = new AlteTiaService(data, "--record " + zip))
+            {
+                var client = service.Connect().Service;
+                Assert.True(client.SetCamera(Canon));
+                foreach (var iso in new[] { "100", "800" })
+                {
+                    Assert.True(client.SetISO(iso));
+                    Assert.True(client.TakePhoto(false));
+                    recorded.Add(client.GetCapturedImageData());
+                }
+            }
+            using (var archive = new ZipArchive(File.OpenRead(zip)))
+            {
+                Assert.Equal(new[] { "SLR/000001", "SLR/000002" }, archive.Entries.Select(entry => entry.FullName));
+            }
+            using (var service = new AlteTiaService(Programs.TempFolder(), "--playback " + zip))
+            {
+                var client = service.Connect().Service;
+                Assert.True(client.SetCamera(Canon));
+                foreach (var image in recorded)
+                {
+                    Assert.True(client.TakePhoto(false));
+                    Assert.Equal(image, client.GetCapturedImageData());
+                }
+                Assert.False(client.TakePhoto(false));
+            }
+        }
+
+        [Fact]
+        public void TheWebcamTakesPhotos()
+        {
+            using (var service = new AlteTiaService(data))
+            {
+                var client = service.Connect().Service;
+                Assert.True(client.SetCamera(Assert.Single(client.GetCameras(), name => name.Contains("Webcam"))));
+                Assert.True(client.TakePhoto(false));
+                using (var image = Image.FromStream(new MemoryStream(client.GetCapturedImageData())))
+                {
+                    Assert.Equal(320, image.Width);
+                }
+            }
+        }
+
+        [Fact]
+        public void DepthCapturesComeOnlyFromAPlayedBackKinectStream()
+        {
+            using (var service = new AlteTiaService(data))
+            {
+                Assert.False(service.Connect().Service.TakeDepthCapture());
+            }
+            var zip = Path.Combine(data, "depth.zip");
+            var dvr = new NWDIO.DataStreamDVR(new List<string> { "Kinect" });
+            dvr.AddFrame("Kinect", new byte[] { 1, 2, 3 });
+            dvr.Save(zip);
+            using (var service = new AlteTiaService(data, "--playback " + zip))
+            {
+                var client = service.Connect().Service;
+                Assert.True(client.TakeDepthCapture());
+                Assert.Equal(new byte[] { 1, 2, 3 }, client.GetCapturedImageData());
             }
         }
     }

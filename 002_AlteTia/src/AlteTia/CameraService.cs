@@ -43,9 +43,7 @@ namespace AlteTia
         public static int SDKVersion;
         public static string DVRTarget
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _fileName; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _fileName = value; }
         }
 
@@ -82,16 +80,13 @@ namespace AlteTia
 
         public static NWDIO.DataStreamDVR.OperatingModes OperatingMode
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _dataStreamDvr.OperatingMode; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _dataStreamDvr.OperatingMode = value; }
         }
 
         private static string DataFolder =>
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "AlteTia");
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public CameraService()
         {
             LogInfo("Client session opened");
@@ -106,11 +101,9 @@ namespace AlteTia
 
         public bool Disposed
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _disposed; }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Dispose(bool disposing)
         {
             if (_disposed)
@@ -126,7 +119,6 @@ namespace AlteTia
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void AddSubscriber(OperationContext context)
         {
             lock (_subscribers)
@@ -138,7 +130,6 @@ namespace AlteTia
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void RemoveSubscriber(OperationContext context)
         {
             lock (_subscribers)
@@ -155,7 +146,6 @@ namespace AlteTia
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void NotifySession(string sessionId, Action<INWDCameraServiceCallback> disconnectClient)
         {
             var subscriber = Subscribers().FirstOrDefault(context => GetSessionId(context) == sessionId);
@@ -165,7 +155,6 @@ namespace AlteTia
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void NotifyAllClients(Action<INWDCameraServiceCallback> client)
         {
             foreach (var subscriber in Subscribers())
@@ -176,7 +165,6 @@ namespace AlteTia
             PruneSubscribers();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void RunSafely(Action msg)
         {
             try
@@ -189,13 +177,11 @@ namespace AlteTia
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void PingCamera()
         {
             CanonControl?.PingCamera();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void DestroyCanonControl()
         {
             ReleaseCamera();
@@ -203,7 +189,6 @@ namespace AlteTia
             CanonControl = null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void InitializeCanonControl(int version = -1)
         {
             CanonControl = new global::AlteTia.CanonControl(version == -1 ? SDKVersion : version);
@@ -224,13 +209,11 @@ namespace AlteTia
             CanonControl.OnCameraListChanged += () => UpdateStatus("Camera list changed");
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void LogError(string message)
         {
             Log.Error(message);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ReportCameraConnect(string cameraName, bool success)
         {
             UpdateStatus(success ? $"Camera connected: {cameraName}" : $"Camera disconnected: {cameraName}");
@@ -247,7 +230,6 @@ namespace AlteTia
             });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ReleaseCamera()
         {
             _pingCamera = false;
@@ -258,7 +240,6 @@ namespace AlteTia
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void ShutdownCamera(bool disposing)
         {
             StopCamera(false);
@@ -270,13 +251,11 @@ namespace AlteTia
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void LogInfo(string message)
         {
             Log.Information(message);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void UpdateStatus(string value)
         {
             _statusString = value;
@@ -285,7 +264,6 @@ namespace AlteTia
             NotifyAllClients(client => client.LogServerEvent(value));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ReportCameraChange(string cameraName, bool success)
         {
             UpdateStatus(success ? $"Active camera: {cameraName}" : $"Camera not available: {cameraName}");
@@ -295,7 +273,6 @@ namespace AlteTia
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void StopCamera(bool restart)
         {
             var cameraName = _cameraSettings?.CameraName;
@@ -311,7 +288,6 @@ namespace AlteTia
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ReportCaptureResult(bool success)
         {
             UpdateStatus(success ? "Shot taken" : "Shot failed");
@@ -328,7 +304,6 @@ namespace AlteTia
             });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void StartStatusTimer()
         {
             if (_statusTimer == null)
@@ -337,7 +312,6 @@ namespace AlteTia
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void StatusTimerTick(object state)
         {
             foreach (var subscriber in Subscribers())
@@ -480,7 +454,6 @@ namespace AlteTia
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool PingService() { return true; }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static CameraSettings GetCurrentSettings()
         {
             if (CanonSettings == null)
@@ -503,7 +476,6 @@ namespace AlteTia
             };
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static CameraSettings LoadSettings(string cameraName)
         {
             return Load<CameraSettings>(GetCameraKey(cameraName)) ?? new CameraSettings { CameraName = cameraName };
@@ -514,13 +486,11 @@ namespace AlteTia
             Save(GetCameraKey(_cameraSettings.CameraName), _cameraSettings);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetSessionId(OperationContext clientContext)
         {
             return clientContext.SessionId ?? clientContext.Channel.SessionId;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetCameraKey(string cameraName)
         {
             var invalid = Path.GetInvalidFileNameChars();
@@ -551,7 +521,6 @@ namespace AlteTia
             };
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool EnsureCamera()
         {
             return CanonSettings != null && CanonControl != null && !CanonControl.Disposed;
@@ -659,7 +628,6 @@ namespace AlteTia
             return cameras;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static MemoryStream CaptureImageStream()
         {
             var stream = IsWebcam ? "Webcam" : IsPiRaw ? "PiRaw" : IsScanner ? "Scanner" : "SLR";
@@ -702,14 +670,12 @@ namespace AlteTia
         /// No depth device is attached to this service: depth comes from the "Kinect" stream of a recording that is
         /// played back.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static MemoryStream CaptureDepthStream()
         {
             var depth = OperatingMode == DataStreamDVR.OperatingModes.Playback ? _dataStreamDvr.NextFrame("Kinect") : null;
             return depth == null ? null : new MemoryStream(depth);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool ConnectNetworkCamera(NetworkCamera camera)
         {
             try
@@ -806,7 +772,6 @@ namespace AlteTia
             return removed;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SaveNetworkCameras()
         {
             lock (NetworkCameraList)
@@ -815,7 +780,6 @@ namespace AlteTia
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void LoadNetworkCameras()
         {
             var cameras = Load<List<NetworkCamera>>("NetworkCameras.xml");
@@ -852,25 +816,21 @@ namespace AlteTia
 
         public static bool IsWebcam
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _cameraSettings?.CameraType == CameraTypes.Webcam; }
         }
 
         public static bool IsPiRaw
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _cameraSettings?.CameraType == CameraTypes.PiRaw; }
         }
 
         public static bool IsScanner
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _cameraSettings?.CameraType == CameraTypes.Scanner; }
         }
 
         public static NWDIO.DataStreamDVR DVR
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _dataStreamDvr; }
         }
 
@@ -911,7 +871,6 @@ namespace AlteTia
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static NetworkCamera FindNetworkCameraById(Guid serviceID)
         {
             lock (NetworkCameraList)
@@ -920,7 +879,6 @@ namespace AlteTia
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static NetworkCamera FindNetworkCameraByName(string cameraName)
         {
             lock (NetworkCameraList)
@@ -929,7 +887,6 @@ namespace AlteTia
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool IsNetworkCamera(string cameraName)
         {
             return FindNetworkCameraByName(cameraName) != null;
