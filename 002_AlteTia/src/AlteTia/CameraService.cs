@@ -411,6 +411,8 @@ namespace AlteTia
                 {
                     CanonSettings.ImageQuality = quality;
                 }
+                // With depth capture on, each shot takes its depth frame too, which keeps a played back
+                // "Kinect" stream in step with the images.
                 if (image != null && _captureDepth)
                 {
                     CaptureDepthStream();
