@@ -713,9 +713,8 @@ namespace AlteTia
                 var added = new List<string>();
                 foreach (var endpoint in found.Endpoints)
                 {
-                    var address = endpoint.Address.Uri;
-                    var name = address.Host + TelbeRo.Properties.Resources.PortSeparator + address.Port;
-                    if (FindNetworkCameraByName(name) == null && AddNetworkCamera(address.ToString()))
+                    var name = NetworkCameraName(endpoint.Address.Uri);
+                    if (FindNetworkCameraByName(name) == null && AddNetworkCamera(endpoint.Address.Uri.ToString()))
                     {
                         added.Add(name);
                     }
@@ -740,7 +739,7 @@ namespace AlteTia
 
             var networkCamera = new NetworkCamera
             {
-                Name = address.Host + TelbeRo.Properties.Resources.PortSeparator + address.Port,
+                Name = NetworkCameraName(address),
                 Address = camera,
             };
             if (!ConnectNetworkCamera(networkCamera) || networkCamera.ServiceID == ServiceID)
@@ -756,6 +755,12 @@ namespace AlteTia
             SaveNetworkCameras();
             UpdateStatus($"Network camera added: {networkCamera.Name}");
             return true;
+        }
+
+        /// <summary>A network camera is named after the host and port of its service.</summary>
+        private static string NetworkCameraName(Uri address)
+        {
+            return address.Host + TelbeRo.Properties.Resources.PortSeparator + address.Port;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
