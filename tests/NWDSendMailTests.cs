@@ -61,8 +61,8 @@ namespace Tests
         {
             var notAnEmail = Path.Combine(folder, "other.xml");
             File.WriteAllText(notAnEmail, "<Other/>");
-            Assert.Equal(0, Send(Path.Combine(folder, "missing.xml")).ExitCode);
-            Assert.Equal(0, Send(notAnEmail).ExitCode);
+            Assert.Equal(2, Send(Path.Combine(folder, "missing.xml")).ExitCode);
+            Assert.Equal(2, Send(notAnEmail).ExitCode);
             Assert.False(Directory.Exists(outbox));
         }
 

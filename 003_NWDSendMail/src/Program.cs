@@ -22,7 +22,7 @@ namespace NWDSendMail
                 Environment.Exit(1);
             }
             Send(args[0]);
-            // Exit code 1 means no path argument, 2 means the mail client reported a failed send.
+            // Exit code 1 means no path argument, 2 means no mail was sent.
             Environment.Exit(sendResult ? 0 : 2);
         }
 
@@ -33,10 +33,10 @@ namespace NWDSendMail
             try
             {
                 var inf = GetDeserialized(sendPath);
-                // A missing or unreadable file returns here without changing sendResult, which
-                // starts true, so the process still exits with 0.
+                // A missing or unreadable file sends nothing, so the send counts as failed.
                 if (inf is null)
                 {
+                    sendResult = false;
                     return;
                 }
 
@@ -63,6 +63,7 @@ namespace NWDSendMail
             catch (Exception e)
             {
                 Console.WriteLine(e.ToString());
+                sendResult = false;
             }
         }
 

@@ -20,7 +20,7 @@ namespace SlabPropertyGenerator
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            var model = new PropertyModel(new ConnectionModel());
+            using var model = new PropertyModel(new ConnectionModel());
             resultsGrid.ItemsSource = model.GetProperties(testID.Text);
         }
     }

@@ -32,9 +32,11 @@ namespace SlabPropertyGenerator
             Dictionary<string, dynamic> properties =
                 new Dictionary<string, dynamic>();
 
+            bool wasClosed = false;
+
             try
             {
-                bool wasClosed =
+                wasClosed =
                     Database.Connection.State == System.Data.ConnectionState.Closed;
 
                 // A connection that was already open is left open.
@@ -43,7 +45,7 @@ namespace SlabPropertyGenerator
                     Database.Connection.Open();
                 }
 
-                SqlCommand cmd =
+                using SqlCommand cmd =
                     new SqlCommand(connectionModel.Query,
                         (SqlConnection)Database.Connection);
                 // The query must use @inventoryID. Values longer than 10 characters are truncated
@@ -52,7 +54,7 @@ namespace SlabPropertyGenerator
                         System.Data.SqlDbType.VarChar, 10).Value =
                     inventoryID;
 
-                SqlDataReader rdr = cmd.ExecuteReader();
+                using SqlDataReader rdr = cmd.ExecuteReader();
 
                 if (rdr.HasRows)
                 {
@@ -70,15 +72,17 @@ namespace SlabPropertyGenerator
                 }
 
                 rdr.Close();
-
-                if (wasClosed)
-                {
-                    Database.Connection.Close();
-                }
             }
             catch (Exception ex)
             {
                 properties.Add("Errors", ex.ToString());
+            }
+            finally
+            {
+                if (wasClosed)
+                {
+                    Database.Connection.Close();
+                }
             }
 
             return properties;

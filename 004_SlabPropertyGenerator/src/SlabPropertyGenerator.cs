@@ -95,7 +95,7 @@ namespace SlabPropertyGenerator
                 return new Dictionary<string, dynamic>();
             }
 
-            var context = new PropertyModel(new ConnectionModel());
+            using var context = new PropertyModel(new ConnectionModel());
             return context.GetProperties(sourceEncoding);
         }
 
