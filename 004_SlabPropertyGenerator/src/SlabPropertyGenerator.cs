@@ -121,11 +121,11 @@ namespace SlabPropertyGenerator
                 }
 
                 // Call the scripting model to get the validation script.
-                string initializationScript =
+                string validationScript =
                     model?.GetScript("SlabMakerValidation");
 
                 // If it exists, execute it.
-                if (!string.IsNullOrWhiteSpace(initializationScript))
+                if (!string.IsNullOrWhiteSpace(validationScript))
                 {
                     using (var engine = new JScriptEngine())
                     {
@@ -136,7 +136,7 @@ namespace SlabPropertyGenerator
                             // The script reports problems by adding entries to validationErrors
                             // directly.
                             engine.AddHostObject("validationErrors", HostItemFlags.DirectAccess, validationErrors);
-                            engine.Execute(initializationScript);
+                            engine.Execute(validationScript);
 
                             // Only a global invalid set to true fails; any other value, or none,
                             // passes.
