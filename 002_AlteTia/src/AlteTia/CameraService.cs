@@ -146,30 +146,30 @@ namespace AlteTia
             }
         }
 
-        private static void NotifySession(string sessionId, Action<INWDCameraServiceCallback> disconnectClient)
+        private static void NotifySession(string sessionId, Action<INWDCameraServiceCallback> notify)
         {
             var subscriber = Subscribers().FirstOrDefault(context => GetSessionId(context) == sessionId);
             if (subscriber != null)
             {
-                RunSafely(() => disconnectClient(subscriber.GetCallbackChannel<INWDCameraServiceCallback>()));
+                RunSafely(() => notify(subscriber.GetCallbackChannel<INWDCameraServiceCallback>()));
             }
         }
 
-        private static void NotifyAllClients(Action<INWDCameraServiceCallback> client)
+        private static void NotifyAllClients(Action<INWDCameraServiceCallback> notify)
         {
             foreach (var subscriber in Subscribers())
             {
-                RunSafely(() => client(subscriber.GetCallbackChannel<INWDCameraServiceCallback>()));
+                RunSafely(() => notify(subscriber.GetCallbackChannel<INWDCameraServiceCallback>()));
             }
 
             PruneSubscribers();
         }
 
-        private static void RunSafely(Action msg)
+        private static void RunSafely(Action action)
         {
             try
             {
-                msg();
+                action();
             }
             catch (Exception e)
             {
