@@ -43,8 +43,8 @@ namespace NWDSendMail
                 var mapi = new Win32Mapi.SimpleMapi();
                 // The last argument is false for To and true for CC.
                 inf.To?.ForEach(to => mapi.AddRecipient(string.Empty, to, false));
-                inf.CC?.ForEach(to => mapi.AddRecipient(string.Empty, to, true));
-                inf.BCC?.ForEach(to => mapi.AddRecipientBCC(string.Empty, to));
+                inf.CC?.ForEach(cc => mapi.AddRecipient(string.Empty, cc, true));
+                inf.BCC?.ForEach(bcc => mapi.AddRecipientBCC(string.Empty, bcc));
                 foreach (var p in inf.Attachments)
                 {
                     // Attachment paths that no longer exist are skipped, so the mail is still sent
